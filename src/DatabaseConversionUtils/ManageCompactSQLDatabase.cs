@@ -561,7 +561,7 @@ namespace EARfit5.DatabaseConversionUtils
             }
             else if (t == typeof(Int16))
             {
-                return SqlDbType.TinyInt;
+                return SqlDbType.SmallInt;
             }
             else if (t == typeof(Int32))
             {

@@ -3,7 +3,6 @@ using System.Data.SqlServerCe;
 using System.Data.SqlTypes;
 using EF5.DataTables;
 using System;
-using EF5.Version;
 using System.IO;
 using System.Text;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using EF5.DataTables;
 using System.Xml;
-using EF5.Version;
 using System.IO;
 
 //Note: XML files can also include XMLSave stuff, with options for serialising and maintaining types, but using external XML for simplicity.
