@@ -185,7 +185,7 @@ namespace DatabaseStandIns
         /// <summary>
         /// Maps a declared SQL type to its .NET type, the signed one where two share a name.
         /// </summary>
-        public static Type ClrType(string declaredType)
+        private static Type ClrType(string declaredType)
         {
             SqlDbType sqlType;
             if (!Enum.TryParse(declaredType.Split('(', ' ')[0], true, out sqlType))
