@@ -158,7 +158,7 @@ namespace System.Data.SqlServerCe
     }
 
     /// <summary>
-    /// A command parameter; a null value is written as NULL.
+    /// A command parameter; as in SQL Server Compact, a null value is missing and DBNull is written as NULL.
     /// </summary>
     public class SqlCeParameter : SqliteParameter
     {
@@ -168,21 +168,6 @@ namespace System.Data.SqlServerCe
         internal SqlCeParameter(string parameterName)
             : base(parameterName, DBNull.Value)
         {
-        }
-
-        /// <summary>
-        /// Gets or sets the value, DBNull for null.
-        /// </summary>
-        public override object Value
-        {
-            get
-            {
-                return base.Value;
-            }
-            set
-            {
-                base.Value = value ?? DBNull.Value;
-            }
         }
     }
 

@@ -15,7 +15,7 @@ namespace EARfit5.DatabaseConversionUtils.Tests
     public class DatabaseTests
     {
         /// <summary>
-        /// An XML dump comes back with each table once, the same columns and the same values.
+        /// An XML dump comes back with each table once, the same columns and the same values; a value left out is null.
         /// </summary>
         [Fact]
         public void XmlDumpRoundTrips()
@@ -34,16 +34,21 @@ namespace EARfit5.DatabaseConversionUtils.Tests
                 Assert.Equal(Describe(saved.Tables[t]), Describe(loaded.Tables[t]));
                 Assert.Equal(saved.Tables[t].Rows.Select(r => r.ItemArray), loaded.Tables[t].Rows.Select(r => r.ItemArray));
             }
+
+            File.WriteAllText(path, File.ReadAllText(path).Replace("<Data Col=\"Name\" Value=\"O'Brien\" />", string.Empty));
+            object[] values = new LoadXMLDatabase().LoadAllTables(new FileStorage { FileName = path }).Tables[0].Rows[0].ItemArray;
+            Assert.Equal(new object[] { 1, null, (short)300 }, new[] { values[0], values[1], values[7] });
         }
 
         /// <summary>
-        /// A .sdf keeps the tables, keys and typed values; without outputData only the named tables get rows.
+        /// A .sdf keeps the tables, keys (a spaced name too) and typed values; without outputData only the named tables get rows.
         /// </summary>
         [Fact]
         public void CompactDatabaseRoundTrips()
         {
             string path = Path.Combine(Sample.Folder(), "db.sdf");
             EF5DataSet saved = Sample.DataSet();
+            saved.Tables[1].Columns[0].ColumnName = "Note Id";
             ManageCompactSQLDatabase.SaveFile(saved, path, Sample.Secure("pw"), true, new string[0]);
 
             EF5DataSet loaded = new LoadCompactSQLDatabases().LoadAllTables(new FileStorage { FileName = path, SecretCodeWord = Sample.Secure("pw") });
@@ -64,7 +69,7 @@ namespace EARfit5.DatabaseConversionUtils.Tests
         }
 
         /// <summary>
-        /// A .sdf saved with a password does not open with another one.
+        /// A .sdf saved with a password does not open with another one: the load fails, it gives no empty data set.
         /// </summary>
         [Fact]
         public void CompactDatabaseRefusesWrongPassword()
@@ -76,7 +81,7 @@ namespace EARfit5.DatabaseConversionUtils.Tests
             Console.SetOut(console);
             try
             {
-                Assert.Empty(ManageCompactSQLDatabase.LoadDataset(path, Sample.Secure("other")).Tables);
+                Assert.ThrowsAny<Exception>(() => ManageCompactSQLDatabase.LoadDataset(path, Sample.Secure("other")));
             }
             finally
             {
@@ -87,7 +92,7 @@ namespace EARfit5.DatabaseConversionUtils.Tests
         }
 
         /// <summary>
-        /// The file name and password come out of a connection string.
+        /// The file name and password come out of a connection string, with spaces after semicolons and '=' in the password.
         /// </summary>
         [Fact]
         public void ConnectionStringGivesFileAndPassword()
@@ -98,6 +103,11 @@ namespace EARfit5.DatabaseConversionUtils.Tests
 
             Assert.Equal("C:\\db.sdf", fileName);
             Assert.Equal("secret", Sample.Plain(password));
+
+            password = new SecureString();
+            ManageCompactSQLDatabase.ParseConnectionString("Data Source=a.sdf; Password=a=b", ref fileName, ref password);
+            Assert.Equal("a.sdf", fileName);
+            Assert.Equal("a=b", Sample.Plain(password));
         }
 
         /// <summary>

@@ -52,7 +52,7 @@ namespace EARfit5.DatabaseConversionUtils
 
                     // Get the values.
                     var nodes = row.SelectNodes("Data");
-                    object[] values = new object[nodes.Count];
+                    object[] values = new object[dTable.Columns.Count];
                     foreach (XmlElement data in nodes)
                     {
                         string columnName = this.GetString(data, "Col");

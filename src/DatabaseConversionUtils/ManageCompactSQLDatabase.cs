@@ -34,8 +34,8 @@ namespace EARfit5.DatabaseConversionUtils
             string[] split = connectionString.Split(';');
             foreach (string section in split)
             {
-                string[] nameSection = section.Split('=');
-                string name = nameSection[0].ToUpper();
+                string[] nameSection = section.Split(new char[] { '=' }, 2);
+                string name = nameSection[0].Trim().ToUpper();
 
                 if (name == "DATA SOURCE" && nameSection.Length > 1)
                 {
@@ -121,6 +121,7 @@ namespace EARfit5.DatabaseConversionUtils
                 catch (Exception e)
                 {
                     Console.WriteLine("Failed to open '{0}' because: {1}", fileName, e.Message);
+                    throw;
                 }
             }
 
@@ -401,7 +402,7 @@ namespace EARfit5.DatabaseConversionUtils
                 // Move the primary keys if any to the end of the list
                 if (primaryKeys.Count > 0)
                 {
-                    builder.Append(string.Format(", PRIMARY KEY ({0})", string.Join(",", primaryKeys.ToArray())));
+                    builder.Append(string.Format(", PRIMARY KEY ([{0}])", string.Join("],[", primaryKeys.ToArray())));
                 }
 
                 builder.Append(")");
@@ -503,7 +504,7 @@ namespace EARfit5.DatabaseConversionUtils
                             EF5DataColumn column = table.Columns[k];
 
                             SqlCeParameter parameter = command.Parameters[k] as SqlCeParameter;
-                            parameter.Value = row[k];
+                            parameter.Value = row[k] ?? DBNull.Value;
 
                             // Record the max primary key value so we can create it later.
                             if (k == primaryKey)

@@ -7,6 +7,7 @@ using System.IO;
 using System.Text;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Globalization;
 
 namespace EARfit5.DatabaseConversionUtils
 {
@@ -202,12 +203,22 @@ namespace EARfit5.DatabaseConversionUtils
 								firstColumnSkipped = true;
 
 								//Added as bit wasn't accepted. Either true, false, or 1 or 0
-								string colChar = column.DataType == typeof(string) || column.DataType == typeof(DateTime) ? "'" : string.Empty;
+								string colChar = column.DataType == typeof(string) || column.DataType == typeof(DateTime) || column.DataType == typeof(Guid) ? "'" : string.Empty;
+
+								if (colValue is bool)
+									colValue = (bool)colValue ? 1 : 0;
+								else if (colValue is byte[])
+									colValue = "0x" + Convert.ToHexString((byte[])colValue);
+								else if (colValue is DateTime)
+									colValue = ((DateTime)colValue).ToString("yyyy-MM-dd'T'HH:mm:ss.fff", CultureInfo.InvariantCulture);
 
 								if (colChar.Length > 0 && colValue != null)
 									colValue = colValue.ToString().Replace("'", "''");
 
-								rowCommand.AppendFormat("{0}{1}{0}", colChar, colValue);
+								if (colValue == null || colValue is DBNull)
+									rowCommand.Append("NULL");
+								else
+									rowCommand.AppendFormat(CultureInfo.InvariantCulture, "{2}{0}{1}{0}", colChar, colValue, column.DataType == typeof(string) ? "N" : string.Empty);
 							}
 						}
 
