@@ -51,7 +51,7 @@ namespace EARfit5.DatabaseConversionUtils.Tests
             saved.Tables[1].Columns[0].ColumnName = "Note Id";
             ManageCompactSQLDatabase.SaveFile(saved, path, Sample.Secure("pw"), true, new string[0]);
 
-            EF5DataSet loaded = new LoadCompactSQLDatabases().LoadAllTables(new FileStorage { FileName = path, SecretCodeWord = Sample.Secure("pw") });
+            EF5DataSet loaded = new LoadCompactSQLDatabases().LoadAllTables(new FileStorage { FileName = path, Password = Sample.Secure("pw") });
 
             Assert.Equal(new[] { "Items", "Notes" }, loaded.Tables.Select(t => t.TableName));
             EF5DataTable items = loaded.Tables[0];

@@ -28,14 +28,14 @@ namespace EARfit5.DatabaseConversionUtils.Tests
             List<FileStorage> files = FileStorage.ParseFiles(response);
 
             Assert.Equal(new[] { "a.sdf", "b.mdb" }, files.ConvertAll(f => f.FileName));
-            Assert.Equal("pa ss=wörd", Sample.Plain(files[0].SecretCodeWord));
-            Assert.Null(files[1].SecretCodeWord);
+            Assert.Equal("pa ss=wörd", Sample.Plain(files[0].Password));
+            Assert.Null(files[1].Password);
             Assert.Empty(files[1].Outputs);
 
             List<OutputStorage> outputs = files[0].Outputs;
             Assert.Equal(new[] { FileExportType.XML, FileExportType.SDF, FileExportType.SQL }, outputs.ConvertAll(o => o.ExportType));
             Assert.Equal(new[] { true, false, false }, outputs.ConvertAll(o => o.OutputVanilla));
-            Assert.Same(files[0].SecretCodeWord, outputs[0].Password);
+            Assert.Same(files[0].Password, outputs[0].Password);
             Assert.Equal("own", Sample.Plain(outputs[1].Password));
             Assert.Equal("Items", outputs[2].Table);
         }

@@ -25,7 +25,7 @@ namespace EARfit5.DatabaseConversionUtils
         /// <summary>
         /// Gives the name of the attribute that can hold the password to open a FileStorage in.
         /// </summary>
-        private static readonly string ThatSecretThingyAttributeName = "Password";
+        private static readonly string PasswordAttributeName = "Password";
 
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace EARfit5.DatabaseConversionUtils
         /// Gets the password to use when loading a file.  Note this needs to be cleared out when finished
         /// so there is no security leak.
         /// </summary>
-        public SecureString SecretCodeWord;
+        public SecureString Password;
 
         /// <summary>
         /// Gets the list of outputs that we should create for this file.  Each of these can have its own
@@ -210,12 +210,12 @@ namespace EARfit5.DatabaseConversionUtils
             file.IsFederated = isFederated;
 
             // Check to see if we have a password.
-            string password = element.GetAttribute(ThatSecretThingyAttributeName);
-            file.SecretCodeWord = null;
+            string password = element.GetAttribute(PasswordAttributeName);
+            file.Password = null;
 
             if (!string.IsNullOrEmpty(password))
             {
-                file.SecretCodeWord = EncryptDecryptMgr.DecryptPassword(password);
+                file.Password = EncryptDecryptMgr.DecryptPassword(password);
             }
 
             // Get the import info.
@@ -232,7 +232,7 @@ namespace EARfit5.DatabaseConversionUtils
 
             foreach (XmlElement outputElement in element.SelectNodes(OutputTypeElementName))
             {
-                OutputStorage storage = OutputStorage.Parse(outputElement, file.SecretCodeWord);
+                OutputStorage storage = OutputStorage.Parse(outputElement, file.Password);
                 file.Outputs.Add(storage);
             }
 

@@ -13,7 +13,7 @@ namespace EARfit5.DatabaseConversionUtils
         /// </summary>
         public override EF5DataSet LoadAllTables(FileStorage file)
         {
-            return ManageCompactSQLDatabase.LoadDataset(file.FileName, file.SecretCodeWord);
+            return ManageCompactSQLDatabase.LoadDataset(file.FileName, file.Password);
         }
     }
 }

@@ -22,7 +22,7 @@ namespace EARfit5.DatabaseConversionUtils
             jet3CsBuilder.DataSource = file.FileName;
             jet3CsBuilder.PersistSecurityInfo = true;
             jet3CsBuilder.Add("Provider", "Microsoft.Jet.Oledb.4.0");
-            jet3CsBuilder.Add("Jet OLEDB:Database Password", new NetworkCredential(string.Empty, file.SecretCodeWord).Password);
+            jet3CsBuilder.Add("Jet OLEDB:Database Password", new NetworkCredential(string.Empty, file.Password).Password);
 
             // Create the new data set.
             EF5DataSet ds = new EF5DataSet(this.CreateDatasetName(file.FileName));

@@ -12,7 +12,7 @@ namespace EARfit5.DatabaseConversionUtils
     {
         private static readonly string OutputPathAttributeName = "OutputPath";
         private static readonly string TableAttributeName = "Table";
-        private static readonly string ThatSecretThingyAttributeName = "Password";
+        private static readonly string PasswordAttributeName = "Password";
         private static readonly string OutputVanillaAttributeName = "OutputVanilla";
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace EARfit5.DatabaseConversionUtils
 
 
             // Grab the new password.
-            string newPassword = element.GetAttribute(ThatSecretThingyAttributeName);
+            string newPassword = element.GetAttribute(PasswordAttributeName);
 
             // Get the secure string based on our file password.
             SecureString newSecureString = parentPassword;
