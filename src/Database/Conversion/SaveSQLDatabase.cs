@@ -74,7 +74,7 @@ namespace EARfit5.DatabaseConversionUtils
 
 				//Check for existing table deletion
 				string deleteTable = string.Format("if exists (select * from sysobjects where name = '{1}')\n\tDROP TABLE [{0}].[{1}]\nGO\n", SchemaName, table.TableName);
-				OuptutQueryCommand(deleteTable, writer);
+				OutputQueryCommand(deleteTable, writer);
 
 				//Create en empty table with primary keys
 				StringBuilder createTable = new StringBuilder();
@@ -137,7 +137,7 @@ namespace EARfit5.DatabaseConversionUtils
 				createTable.Append("\n)\nGO\n");
 
 				string createQuery = createTable.ToString();
-				OuptutQueryCommand(createQuery, writer);
+				OutputQueryCommand(createQuery, writer);
 			}
 
 		}
@@ -224,7 +224,7 @@ namespace EARfit5.DatabaseConversionUtils
 
 						rowCommand.Append(")\nGO\n");
 
-						OuptutQueryCommand(rowCommand.ToString(), writer);
+						OutputQueryCommand(rowCommand.ToString(), writer);
 					}
 				}
 			}
@@ -313,7 +313,7 @@ namespace EARfit5.DatabaseConversionUtils
 		/// <summary>
 		/// Writes a command to the output script
 		/// </summary>
-		private void OuptutQueryCommand(string commandText, TextWriter writer)
+		private void OutputQueryCommand(string commandText, TextWriter writer)
 		{
 			if (writer != null)
 				writer.WriteLine(commandText);
