@@ -408,10 +408,8 @@ namespace EARfit5.DatabaseConversionUtils
                 builder.Append(")");
 
 
-                string command1 = builder.ToString();
-
                 // Build the table.
-                command.CommandText = command1;
+                command.CommandText = builder.ToString();
                 command.ExecuteNonQuery();
             }
 
